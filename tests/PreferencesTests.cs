@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 namespace RalraVo.MiraNotes.Tests
@@ -8,11 +6,7 @@ namespace RalraVo.MiraNotes.Tests
     {
         static Preferences Load(string note, string layout)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "miranotes-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            if (note != null) File.WriteAllText(Path.Combine(folder, "notes.txt"), note);
-            if (layout != null) File.WriteAllText(Path.Combine(folder, "overlay.txt"), layout);
-            return new Preferences(folder);
+            return new Preferences(Session.NewFolder(note, layout));
         }
 
         [Fact]

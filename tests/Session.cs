@@ -13,15 +13,25 @@ namespace RalraVo.MiraNotes.Tests
     /// </summary>
     sealed class Session
     {
-        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "miranotes-" + Guid.NewGuid().ToString("N"));
+        internal readonly string Folder;
         internal readonly MiraNotesOverlay Overlay;
 
         internal Session(string note = null, string layout = null)
         {
-            Directory.CreateDirectory(Folder);
-            if (note != null) File.WriteAllText(Path.Combine(Folder, "notes.txt"), note);
-            if (layout != null) File.WriteAllText(Path.Combine(Folder, "overlay.txt"), layout);
+            Folder = NewFolder(note, layout);
             Overlay = new MiraNotesOverlay(new Preferences(Folder));
+        }
+
+        /// <summary>
+        /// A new temporary folder holding notes.txt and overlay.txt where they are given.
+        /// </summary>
+        internal static string NewFolder(string note, string layout)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "miranotes-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            if (note != null) File.WriteAllText(Path.Combine(folder, "notes.txt"), note);
+            if (layout != null) File.WriteAllText(Path.Combine(folder, "overlay.txt"), layout);
+            return folder;
         }
 
         internal Toolbar Bar { get { return Field<Toolbar>("bar"); } }
