@@ -398,6 +398,8 @@ namespace RalraVo.MiraNotes
                 Text = note.Replace("\r\n", "\n").Replace("\n", "\r\n")
             };
             layout.Controls.Add(input, 0, 1);
+            // Controls don't dispose a Font they are given, so the editor's own font goes with it.
+            Disposed += delegate { input.Font.Dispose(); };
             FlowLayoutPanel buttons = new FlowLayoutPanel
             {
                 Dock = DockStyle.Fill,
