@@ -64,8 +64,8 @@ namespace RalraVo.MiraNotes
             // 588×258 note and a gap of Math.Round(7.5) = 8.
             using (var graphics = Graphics.FromHwnd(IntPtr.Zero)) scale = Math.Max(1f, Math.Min(4f, graphics.DpiX / 96f));
 
-            noteSize = new Size((int)Math.Round((double)(392f * scale)), (int)Math.Round((double)(172f * scale)));
-            gap = (int)Math.Round((double)(5f * scale));
+            noteSize = new Size((int)Math.Round(392f * scale), (int)Math.Round(172f * scale));
+            gap = (int)Math.Round(5f * scale);
             bar = new Toolbar(scale);
             note = new LayeredNote(noteSize, scale);
             bar.Grip.MouseDown += BeginDrag;
@@ -264,7 +264,7 @@ namespace RalraVo.MiraNotes
                         // Line endings are stored as \n, and the editor turns them back into \r\n.
                         // If saving fails, the new text is still shown for this session.
                         if (!prefs.SaveNote(editor.NoteText.Replace("\r\n", "\n")))
-                            System.Windows.Forms.MessageBox.Show("The note is available for this session, but it couldn’t be saved to disk.",
+                            MessageBox.Show("The note is available for this session, but it couldn’t be saved to disk.",
                                 "MiraNotes", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         // The page count may shrink with the new text, so the view returns to the
                         // first page.
@@ -392,7 +392,7 @@ namespace RalraVo.MiraNotes
                 WordWrap = true,
                 ScrollBars = ScrollBars.Vertical,
                 Dock = DockStyle.Fill,
-                MaxLength = 20000,
+                MaxLength = OverlayCore.NoteLimit,
                 Font = new Font("Segoe UI", 12),
                 AccessibleName = "Your talking points",
                 Text = note.Replace("\r\n", "\n").Replace("\n", "\r\n")
